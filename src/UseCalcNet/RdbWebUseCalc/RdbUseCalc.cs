@@ -27,7 +27,7 @@ namespace RdbWebUseCalc {
 
             String e_IdFile = Guid.NewGuid().ToString().Replace("-", "").ToUpper();
 
-            pParams.Params.SetParam("processo", "" + pb["CalcAlimProcess"].ToString());
+            pParams.Params.SetParam("Processo", "" + pb["CalcAlimProcess"].ToString());
             pParams.Params.SetParam("IdExec", "" + e_IdFile);
             pParams.Params.SetParam("IdFile", "");
             pParams.Params.SetParam("UODefsName", "DEF_REAUDV");
