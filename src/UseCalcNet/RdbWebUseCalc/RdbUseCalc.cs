@@ -14,12 +14,10 @@ namespace RdbWebUseCalc {
     public class RdbUseCalc {
 
         public Int32 CalcExecuteAlim(PropertyBag pPb, String inFile, String DatiConnectionString, RDBDiaWriter pLogWriter) {
-            PropertyBag pb = pPb;
-            WOption Wop = new WOption(pb);
-            String e_IdExec = Guid.NewGuid().ToString().Replace("-", "").ToUpper();
+            WOption Wop = new WOption(pPb);
             int rCode = 0;
 
-            String Pathexe = Wop.GetOption(Wop.TIPO_SYSTEM, Wop.ENTITA_SYSTEM, "RDBCALC", "PATH", pb[pb.FSSERVICESPATH].ToString().TrimEnd('\\') + "\\Bin");
+            String Pathexe = Wop.GetOption(Wop.TIPO_SYSTEM, Wop.ENTITA_SYSTEM, "RDBCALC", "PATH", pPb[pPb.FSSERVICESPATH].ToString().TrimEnd('\\') + "\\Bin");
 
             ProcessDefinition def = Builder.GetAlimUODaFile(Pathexe);
             ProcessParams pParams = new ProcessParams();
@@ -27,7 +25,7 @@ namespace RdbWebUseCalc {
 
             String e_IdFile = Guid.NewGuid().ToString().Replace("-", "").ToUpper();
 
-            pParams.Params.SetParam("Processo", "" + pb["CalcAlimProcess"].ToString());
+            pParams.Params.SetParam("Processo", "" + pPb["CalcAlimProcess"].ToString());
             pParams.Params.SetParam("IdExec", "" + e_IdFile);
             pParams.Params.SetParam("IdFile", "");
             pParams.Params.SetParam("UODefsName", "DEF_REAUDV");
@@ -38,7 +36,7 @@ namespace RdbWebUseCalc {
             pParams.Params.SetParam("TipoAgg", "M");
             pParams.Params.SetParam("DataMarter", false);
             pParams.Params.SetParam("FileInput", inFile);
-            pParams.Params.SetParam("DBDomi", pb["DomiCalcConnectionString"].ToString());
+            pParams.Params.SetParam("DBDomi", pPb["DomiCalcConnectionString"].ToString());
             pParams.Params.SetParam("ListBancaProvnPeriodi", "");
             pParams.Params.SetParam("PeriodiRifColonne", "");
             String v_TableNames = Wop.GetOption(Wop.TIPO_SYSTEM, Wop.ENTITA_SYSTEM, Wop.OPTION_VARIAZIONI_BUDGET, "UDVNAME", "REAUDV,REAUDV");
@@ -63,7 +61,7 @@ namespace RdbWebUseCalc {
                     l_AddMsg += " Fatal. ";
                 else if (e.Process.ReturnCode == ProcessReturnCodeEnum.WARNING)
                     l_AddMsg += " Warning. ";
-                l_AddMsg += "Processo= " + pb["CalcAlimProcess"].ToString() + ". ";
+                l_AddMsg += "Processo= " + pPb["CalcAlimProcess"].ToString() + ". ";
                 l_AddMsg += "Motivo: " + e.Process.Diagnostics.Exceptions[0].Message;
                 l_AddMsg += ". Verificare in tabella REAEX2 (Db Dati) il dettaglio elaborazione per la chiave: " + e_IdFile;
                 if (pLogWriter!=null)
