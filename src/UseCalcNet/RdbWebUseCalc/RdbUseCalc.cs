@@ -25,8 +25,8 @@ namespace RdbWebUseCalc {
 
             String e_IdFile = Guid.NewGuid().ToString().Replace("-", "").ToUpper();
 
-            pParams.Params.SetParam("Processo", "" + pPb["CalcAlimProcess"].ToString());
-            pParams.Params.SetParam("IdExec", "" + e_IdFile);
+            pParams.Params.SetParam("Processo", pPb["CalcAlimProcess"].ToString());
+            pParams.Params.SetParam("IdExec", e_IdFile);
             pParams.Params.SetParam("IdFile", "");
             pParams.Params.SetParam("UODefsName", "DEF_REAUDV");
             pParams.Params.SetParam("Pathexe", Pathexe);
